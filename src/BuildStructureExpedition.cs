@@ -1,5 +1,5 @@
 using UnityEngine;
-using ExpeditionSystem;
+using static ExpeditionSystem;
 
 /// <summary>
 /// Finishing an expedition only queues a message; every economy change runs in that message's

@@ -333,6 +333,11 @@ public class MessengerSystem : MonoBehaviour
     }
 
     //private methods
+    private void Start()
+    {
+        QueueDialogueConversation(welcome, null, null, null);
+    }
+
     private void Update()
     {
         if (currentDialogueConversation != null)
