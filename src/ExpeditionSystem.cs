@@ -314,7 +314,7 @@ public class ExpeditionSystem : MonoBehaviour {
                     foreach (ExpeditionFactory.TickMatrix tickSpeed in expedition.factory.tickSpeeds) {
                         float count = 0;
                         if (tickSpeed.economyBased) {
-                            economySystem.GetBalanceByType(tickSpeed.resourceType);
+                            count = economySystem.GetBalanceByType(tickSpeed.resourceType);
                         } else {
                             count = 0;
                             // Unit counts come from the units committed to this expedition, not

@@ -46,13 +46,13 @@ public abstract class GameTest {
         return Frame(0.01f, match.Groups[1].Value);
     }
 
-    protected void Send(string command, int morePlus = 0) {
+    protected string Send(string command, int morePlus = 0) {
         Click("Commands");
         Click(command);
         for (int i = 0; i < morePlus; i++) {
             Click("+");
         }
-        Click("Send");
+        return Click("Send");
     }
 
     /// <summary>
