@@ -8,7 +8,7 @@ public class ExpeditionTests : GameTest {
         UnityEngine.Random.InitState(4);
         Send("Scout");
         Assert.Equal(290, economy.food);
-        Assert.Matches(@"We found \d+ food and \d+ timber\.", FinishExpedition());
+        Assert.Matches(@"We found \d+ food and \d+ timber\.", WaitAndPlayDialogue());
         Assert.InRange(economy.food, 390, 409);
         Assert.InRange(economy.timber, 200, 229);
         Assert.Equal(4, economy.workers);
@@ -21,7 +21,7 @@ public class ExpeditionTests : GameTest {
         economy.tradePoints = 1;
         UnityEngine.Random.InitState(4);
         Send("Trade");
-        Assert.Matches(@"The trade went well: \d+ gold profit\.", FinishExpedition());
+        Assert.Matches(@"The trade went well: \d+ gold profit\.", WaitAndPlayDialogue());
         Assert.InRange(economy.goldCoin, 200, 205);
         Assert.Equal(30, economy.iron);
         Assert.Equal(1, economy.tradePoints);
@@ -33,7 +33,7 @@ public class ExpeditionTests : GameTest {
         StartQuiet();
         Send("Train soldiers", 1);
         Assert.Equal(0, economy.soldiers);
-        FinishExpedition();
+        WaitAndPlayDialogue();
         Assert.Equal(5, economy.attackPoints + economy.defencePoints + economy.skillPoints);
         Assert.Equal(2, economy.soldiers);
         Assert.Equal(0, economy.unitsInExpedition);
@@ -42,7 +42,7 @@ public class ExpeditionTests : GameTest {
     [Fact]
     public void TaxPaysGoldByTownsAndCostsHappiness() {
         StartQuiet();
-        Assert.Matches(@"We collected \d+ gold in taxes\.", Send("Collect tax") + FinishExpedition());
+        Assert.Matches(@"We collected \d+ gold in taxes\.", Send("Collect tax") + WaitAndPlayDialogue());
         Assert.InRange(economy.goldCoin, 164, 219);
         Assert.Equal(5, economy.happinessPoints);
     }
@@ -52,7 +52,7 @@ public class ExpeditionTests : GameTest {
         StartQuiet();
         Send("Build cannon");
         Assert.Equal(20, economy.iron);
-        FinishExpedition();
+        WaitAndPlayDialogue();
         Assert.Equal(1, economy.cannons);
     }
 
@@ -61,7 +61,7 @@ public class ExpeditionTests : GameTest {
         StartQuiet();
         economy.academies = 1;
         Send("Research");
-        FinishExpedition();
+        WaitAndPlayDialogue();
         Assert.Equal(2, economy.workshopPoints + economy.farmingPoints + economy.miningPoints + economy.trainingPoints + economy.constructionPoints);
     }
 
@@ -70,7 +70,7 @@ public class ExpeditionTests : GameTest {
         StartQuiet();
         economy.happinessPoints = 0;
         Send("Farm");
-        FinishExpedition();
+        WaitAndPlayDialogue();
         Assert.InRange(economy.food, 325, 329);
     }
 
@@ -80,7 +80,7 @@ public class ExpeditionTests : GameTest {
         economy.mines = 1;
         economy.happinessPoints = 0;
         Send("Mine");
-        FinishExpedition();
+        WaitAndPlayDialogue();
         Assert.InRange(economy.iron, 65, 69);
     }
 

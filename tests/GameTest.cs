@@ -56,12 +56,27 @@ public abstract class GameTest {
     }
 
     /// <summary>
-    /// Runs one-second frames until the expedition queues its result, then plays it.
+    /// Runs one-second frames until something queues a conversation.
     /// </summary>
-    protected string FinishExpedition() {
+    protected void WaitForDialogue() {
         for (int i = 0; i < 500 && !messenger.inConversation; i++) {
             Frame(1.0f);
         }
+    }
+
+    protected string WaitAndPlayDialogue() {
+        WaitForDialogue();
         return PlayDialogue();
+    }
+
+    /// <summary>
+    /// Presses a key on each of a few frames, enough to type a short conversation's lines.
+    /// </summary>
+    protected string PressKeys() {
+        string screen = "";
+        for (int i = 0; i < 5; i++) {
+            screen = Frame(0.5f, "");
+        }
+        return screen;
     }
 }

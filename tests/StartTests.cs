@@ -55,7 +55,7 @@ public class StartTests : GameTest {
             Assert.True(fill > last);
             last = fill;
         }
-        string screens = FinishExpedition();
+        string screens = WaitAndPlayDialogue();
         Assert.Contains("A new house was built.", screens);
         Assert.DoesNotContain("Building a house", Frame());
         Assert.Equal(3, economy.houses);
@@ -68,13 +68,8 @@ public class StartTests : GameTest {
     public void RecruitChoiceLineIsClickedToRunItsCallback() {
         StartQuiet();
         Send("Recruit");
-        for (int i = 0; i < 100 && !messenger.inConversation; i++) {
-            Frame(1.0f);
-        }
-        string screen = "";
-        for (int i = 0; i < 5; i++) {
-            screen = Frame(0.5f, "");
-        }
+        WaitForDialogue();
+        string screen = PressKeys();
         Assert.Contains("] Soldier\n", screen);
         Assert.DoesNotContain("] A new recruit", screen);
         Click("Soldier");
