@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
@@ -205,7 +206,7 @@ public class UserInterfaceSystem : MonoBehaviour {
         return block;
     }
 
-    void AddClick(UI_Block block, UnityEngine.Events.UnityAction call) {
+    void AddClick(UI_Block block, UnityAction call) {
         EventTrigger.Entry entry = new EventTrigger.Entry();
         entry.eventID = EventTriggerType.PointerClick;
         entry.callback.AddListener((eventData) => { call(); });

@@ -86,13 +86,10 @@ namespace UnityEngine {
         public Transform transform { get { return gameObject.transform; } }
     }
 
-    public class Behaviour : Component {
-    }
-
     /// <summary>
     /// The host calls Awake, Start and Update on each one active in the hierarchy.
     /// </summary>
-    public class MonoBehaviour : Behaviour {
+    public class MonoBehaviour : Component {
     }
 
     public class GameObject : Object {
