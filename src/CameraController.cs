@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Sways the camera by adding Perlin noise to its starting pitch and yaw. The phase loops every
-/// trackTime seconds.
+/// trackTime seconds, running across the noise and back so that each loop ends where it started.
 /// </summary>
 public class CameraController : MonoBehaviour {
 
@@ -28,8 +28,8 @@ public class CameraController : MonoBehaviour {
         }
 
         // X and Y sample different lines of the noise field, so pitch and yaw sway independently.
-        float valX = Mathf.PerlinNoise(Mathf.Lerp(0.0f, 1.0f, trackDelta / trackTime), 0.5f);
-        float valY = Mathf.PerlinNoise(0.5f, Mathf.Lerp(0.0f, 1.0f, trackDelta / trackTime));
+        float valX = Mathf.PerlinNoise(Mathf.Lerp(0.0f, 1.0f, Mathf.PingPong(2.0f * trackDelta / trackTime, 1.0f)), 0.5f);
+        float valY = Mathf.PerlinNoise(0.5f, Mathf.Lerp(0.0f, 1.0f, Mathf.PingPong(2.0f * trackDelta / trackTime, 1.0f)));
         
         cameraTransform.eulerAngles = startAngles + new Vector3(valX * noiseStrength, valY * noiseStrength, 0.0f);
     }

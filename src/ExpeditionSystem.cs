@@ -691,6 +691,8 @@ public class TaxExpedition : ExpeditionSystem.Expedition {
         List<object> args = new List<object>{tax};
         Action callback = () => {
             economySystem.goldCoin += tax;
+            economySystem.workers += workers;
+            economySystem.unitsInExpedition -= workers;
             // Happiness drops by 5 on every collection, whatever the amount.
             economySystem.happinessPoints -= 5;
         };
@@ -702,6 +704,8 @@ public class BuildCannonExpedition : ExpeditionSystem.Expedition {
     public override void Finish() {
         Action callback = () => {
             economySystem.cannons++;
+            economySystem.workers += workers;
+            economySystem.unitsInExpedition -= workers;
         };
         messengerSystem.QueueDialogueConversation(messengerSystem.builtCannon, null, null, callback);
     }
@@ -739,26 +743,36 @@ public class ResearchExpedition : ExpeditionSystem.Expedition {
         if (outcome == 1) {
             Action callback = () => {
                 economySystem.workshopPoints++;
+                economySystem.workers += workers;
+                economySystem.unitsInExpedition -= workers;
             };
             messengerSystem.QueueDialogueConversation(messengerSystem.researchWorkshop, null, null, callback);
         } else if (outcome == 2) {
             Action callback = () => {
                 economySystem.farmingPoints++;
+                economySystem.workers += workers;
+                economySystem.unitsInExpedition -= workers;
             };
             messengerSystem.QueueDialogueConversation(messengerSystem.researchFarming, null, null, callback);
         } else if (outcome == 3) {
             Action callback = () => {
                 economySystem.miningPoints++;
+                economySystem.workers += workers;
+                economySystem.unitsInExpedition -= workers;
             };
             messengerSystem.QueueDialogueConversation(messengerSystem.researchMining, null, null, callback);
         } else if (outcome == 4) {
             Action callback = () => {
                 economySystem.trainingPoints++;
+                economySystem.workers += workers;
+                economySystem.unitsInExpedition -= workers;
             };
             messengerSystem.QueueDialogueConversation(messengerSystem.researchTraining, null, null, callback);
         } else if (outcome == 5) {
             Action callback = () => {
                 economySystem.constructionPoints++;
+                economySystem.workers += workers;
+                economySystem.unitsInExpedition -= workers;
             };
             messengerSystem.QueueDialogueConversation(messengerSystem.researchConstruction, null, null, callback);
         }
@@ -781,6 +795,8 @@ public class FarmingExpedition : ExpeditionSystem.Expedition {
         List<object> args = new List<object>{yield};
         Action callback = () => {
             economySystem.food += yield;
+            economySystem.workers += workers;
+            economySystem.unitsInExpedition -= workers;
         };
         messengerSystem.QueueDialogueConversation(messengerSystem.farmingYield, args, null, callback);
     }
@@ -801,6 +817,8 @@ public class MiningExpedition : ExpeditionSystem.Expedition {
         List<object> args = new List<object>{yield};
         Action callback = () => {
             economySystem.iron += yield;
+            economySystem.workers += workers;
+            economySystem.unitsInExpedition -= workers;
         };
         messengerSystem.QueueDialogueConversation(messengerSystem.miningYield, args, null, callback);
     }

@@ -176,6 +176,14 @@ namespace UnityEngine {
         /// </summary>
         public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
 
+        /// <summary>
+        /// Runs t up from 0 to length and back down, and repeats.
+        /// </summary>
+        public static float PingPong(float t, float length) {
+            float phase = t % (2.0f * length);
+            return phase <= length ? phase : 2.0f * length - phase;
+        }
+
         public static float Lerp(float a, float b, float t) {
             return a + (b - a) * Math.Clamp(t, 0.0f, 1.0f);
         }

@@ -12,6 +12,11 @@ public class CameraTests : GameTest {
             Vector3 angle = player.cameraController.cameraTransform.eulerAngles;
             Assert.InRange(angle.x, 0.0f, 4.0f);
             Assert.InRange(angle.y, 0.0f, 4.0f);
+            if (i > 0) {
+                // The loop joins up: no frame snaps, the wrap included.
+                Assert.InRange(angle.x - angles[i - 1].x, -0.1f, 0.1f);
+                Assert.InRange(angle.y - angles[i - 1].y, -0.1f, 0.1f);
+            }
             angles.Add(angle);
         }
         Assert.NotEqual(angles[0].x, angles[30].x);

@@ -85,6 +85,22 @@ public class ExpeditionTests : GameTest {
     }
 
     [Fact]
+    public void WorkersSentOnAnyCommandComeBack() {
+        StartQuiet();
+        economy.mines = economy.academies = 1;
+        foreach (string command in new string[] { "Farm", "Mine", "Build cannon", "Collect tax", "Research" }) {
+            foreach (ExpeditionSystem.ExpeditionFactory factory in new[] { expeditions.farming, expeditions.mining, expeditions.buildCannon, expeditions.tax, expeditions.research }) {
+                factory.workers = true;
+            }
+            Send(command, 2);
+            Assert.Equal(2, economy.workers);
+            WaitAndPlayDialogue();
+            Assert.Equal(4, economy.workers);
+            Assert.Equal(0, economy.unitsInExpedition);
+        }
+    }
+
+    [Fact]
     public void RequirementsCompareOnlyFlaggedUnitsAndMoveCostsAway() {
         StartQuiet();
         Assert.True(expeditions.IsMeetExpeditionRequirements(ExpeditionSystem.ExpeditionType.Tax, 99, 99, 99));
