@@ -88,10 +88,10 @@ public class ExpeditionTests : GameTest {
     public void WorkersSentOnAnyCommandComeBack() {
         StartQuiet();
         economy.mines = economy.academies = 1;
+        foreach (ExpeditionSystem.ExpeditionFactory factory in new[] { expeditions.farming, expeditions.mining, expeditions.buildCannon, expeditions.tax, expeditions.research }) {
+            factory.workers = true;
+        }
         foreach (string command in new string[] { "Farm", "Mine", "Build cannon", "Collect tax", "Research" }) {
-            foreach (ExpeditionSystem.ExpeditionFactory factory in new[] { expeditions.farming, expeditions.mining, expeditions.buildCannon, expeditions.tax, expeditions.research }) {
-                factory.workers = true;
-            }
             Send(command, 2);
             Assert.Equal(2, economy.workers);
             WaitAndPlayDialogue();
