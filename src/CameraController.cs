@@ -28,8 +28,9 @@ public class CameraController : MonoBehaviour {
         }
 
         // X and Y sample different lines of the noise field, so pitch and yaw sway independently.
-        float valX = Mathf.PerlinNoise(Mathf.Lerp(0.0f, 1.0f, Mathf.PingPong(2.0f * trackDelta / trackTime, 1.0f)), 0.5f);
-        float valY = Mathf.PerlinNoise(0.5f, Mathf.Lerp(0.0f, 1.0f, Mathf.PingPong(2.0f * trackDelta / trackTime, 1.0f)));
+        float phase = Mathf.PingPong(2.0f * trackDelta / trackTime, 1.0f);
+        float valX = Mathf.PerlinNoise(Mathf.Lerp(0.0f, 1.0f, phase), 0.5f);
+        float valY = Mathf.PerlinNoise(0.5f, Mathf.Lerp(0.0f, 1.0f, phase));
         
         cameraTransform.eulerAngles = startAngles + new Vector3(valX * noiseStrength, valY * noiseStrength, 0.0f);
     }
