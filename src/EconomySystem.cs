@@ -441,9 +441,9 @@ public class EconomySystem : MonoBehaviour {
             if (civilianEconomyTickDelta >= civilianEconomyTickTime) {
                 civilianEconomyTickDelta = 0.0f;
 
-                // Income depends on happiness only through forums. For example, 2 towns, 1 forum
-                // and 4 happiness give 6 + 8 = 14.
-                int toGain = 3 * towns + 2 * forums * happinessPoints;
+                // Income depends on happiness only through forums. For example, at 3 per town and 2
+                // per forum, 2 towns, 1 forum and 4 happiness give 6 + 8 = 14.
+                int toGain = civilianEconomyGoldCoinPerTown * towns + civilianEconomyGoldCoinPerForum * forums * happinessPoints;
                 civilianGoldCoin += toGain;
                 
             }
