@@ -420,7 +420,7 @@ public class ScoutExpedition : ExpeditionSystem.Expedition {
             int foreignerStrength = UnityEngine.Random.Range(3, 10);
             // An escort strength of at least 1.75 times the barbarians wins with no losses.
             // Example: 6 soldiers and 2 cannons give 6 + 3 = 9, and 9 / 5 = 1.8 beats strength 5.
-            if (((float)soldiers + cannons * 1.5f) / foreignerStrength >= 1.75f) {
+            if ((soldiers + cannons * 1.5f) / foreignerStrength >= 1.75f) {
                 Action callback = () => {
                     economySystem.workers += workers;
                     economySystem.unitsInExpedition -= workers;
